@@ -1,0 +1,10 @@
+namespace EduSystemViewer;
+
+
+	public partial class AppShell : global::Microsoft.Maui.Controls.Shell
+	{
+		public AppShell()
+		{
+			InitializeComponent();
+		}
+	}

@@ -1,0 +1,142 @@
+namespace EduSystemViewer;
+
+public partial class DownloadsPage : ContentPage
+{
+    public EduSystemUser _user;
+    public static DownloadsPage _instance;
+    private bool _webViewNavComplete = false;
+
+    public DownloadsPage()
+    {
+        InitializeComponent();
+    }
+    public DownloadsPage(EduSystemUser user)
+    {
+        InitializeComponent();
+        _instance = this;
+        _user = user;
+        downloadsWebView.Navigating += DownloadsWebView_Navigating;
+        downloadsWebView.Navigated += DownloadsWebView_Navigated;
+
+        var url = "html/Downloads.html";
+        downloadsWebView.Source = url;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        if (!Utils.hasInternet()) return;
+    }
+    void DownloadsWebView_Navigating(object sender, WebNavigatingEventArgs e)
+    {
+        _webViewNavComplete = false;
+        e.Cancel = handleNavigation(e.Url);
+    }
+
+    void DownloadsWebView_Navigated(object sender, WebNavigatedEventArgs e)
+    {
+        loadDownloads();
+        _webViewNavComplete = true;
+    }
+    private async void downloadsWebView_HandlerChanged(object sender, EventArgs e)
+    {
+    }
+
+    void backButton_Clicked(object sender, EventArgs e)
+    {
+        Navigation.PopModalAsync();
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        new OrientationHandler().SetAny();
+    }
+
+    public bool handleNavigation(string url)
+    {
+        if (url.Contains("js-call"))
+        {
+            url = url.Replace("http://js-call/", "");
+            if (url.Contains("loadDownloads"))
+            {
+                loadDownloads();
+            }
+            else if (url.Contains("deleteDownload"))
+            {
+                deleteDownload(url.Split('=')[1]);
+            }
+            else if (url.Contains("openLesson"))
+            {
+                openLesson(url.Split('=')[1]);
+            }
+            else if (url.Contains("openOverview"))
+            {
+                openCourseOverview(url.Split('=')[1]);
+            }
+            else if (url.Contains("openSummary"))
+            {
+                openLessonSummary(url.Split('=')[1]);
+            }
+            else if (url.Contains("openKey"))
+            {
+                openLessonKey(url.Split('=')[1]);
+            }
+            else if (url.Contains("close-downloads"))
+            {
+                backButton_Clicked(null, null);
+            }
+            return true;
+        }
+        return false;
+    }
+
+    private async void openCourseOverview(string overviewId)
+    {
+        var docPath = BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/overviews/" + overviewId;
+    }
+    private async void openLessonSummary(string id)
+    {
+        var docPath = BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/summaries/" + id;
+    }
+    private async void openLessonKey(string id)
+    {
+        var docPath = BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/keys/" + id;
+    }
+
+    private async void openLesson(string id)
+    {
+    }
+
+    private async void loadDownloads()
+    {
+        if (_user == null) return;
+        try
+        {
+            var script = "window.isStudent = " + _user.isStudent.ToString().ToLower();
+            await downloadsWebView.EvaluateJavaScriptAsync(script);
+            var localData = new LocalData();
+            var downloads = localData.getDownloads(_user.username).Replace("\r", "").Replace("\n", "");
+            script = "window.Downloads.init(" + downloads + ")";
+            await downloadsWebView.EvaluateJavaScriptAsync(script);
+        }
+        catch (Exception err)
+        {
+            Console.WriteLine(err.ToString());
+        }
+    }
+
+    private async void deleteDownload(string downloadId)
+    {
+        if (_user == null) return;
+        bool answer = await DisplayAlert("Borrar Lección", "¿Está seguro que desea borrar esta lección: " + downloadId + "?", "Si", "Cancelar");
+        if (answer)
+        {
+            var localData = DependencyService.Get<LocalData>();
+            localData.deleteDownload(_user.username, downloadId);
+
+            await downloadsWebView.EvaluateJavaScriptAsync("window.Downloads.downloadDeleted('" + downloadId + "')");
+        }
+    }
+
+}

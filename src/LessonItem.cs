@@ -1,0 +1,6 @@
+namespace EduSystemViewer;
+
+internal class LessonItem
+{
+    public string name, path, type;
+}
