@@ -26,7 +26,7 @@ public class Downloader
     public static string getCookie()
     {
         var result = "";
-        var obnetecDomain = Utils.getObnetecDomain();
+        var obnetecDomain = Utils.getEdufileDomain();
         NSHttpCookie[] cookies;
         if (_cookie != null) return _cookie;
         if (!string.IsNullOrEmpty(_cookie)) return _cookie;

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace EduSystemViewer
 {
-    class LocalData
+    partial class LocalData
     {
      
         public static string getLocalPath()

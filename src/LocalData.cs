@@ -5,7 +5,7 @@ using Microsoft.Maui.Devices;
 
 namespace EduSystemViewer;
 
-public class LocalData
+public partial class LocalData
 {
     public string _profilesString;
     public string _downloadsString;
@@ -78,34 +78,6 @@ public class LocalData
         return Newtonsoft.Json.JsonConvert.DeserializeObject<List<EduSystemUser>>(profilesString); ;
     }
 
-    public void addDownload(string username, string download)
-    {
-        saveDownload(username, download);
-    }
-
-    public string getDownloads(string username)
-    {
-        var fileName = Constants.DOWNLOADS_FILENAME.Replace(".js", "-" + username + ".js");
-        if (!FileExists(fileName)) return "[]";
-        return LoadText(fileName);
-    }
-
-    public bool lessonExists(string username, string download)
-    {
-        var downloads = new List<string>();
-        download = replaceHtml(download).ToLower().Replace(" ", "-");
-        var downloadsString = getDownloads(username);
-        var downloadsJson = Newtonsoft.Json.Linq.JArray.Parse(downloadsString);
-        for (int i = 0; i < downloadsJson.Count; i++)
-        {
-            downloads.Add(((string)downloadsJson[i]["path"]).ToLower().Replace(" ", "-"));
-        }
-        var q = from d in downloads
-                where download.IndexOf(d) >= 0
-                select d;
-        return q.Count() > 0;
-    }
-
     public void saveDownload(string username, string download)
     {
         var downloads = new List<string>();
@@ -121,26 +93,6 @@ public class LocalData
         var newString = downloadsString + "," + download;
         if (newString.IndexOf(",") == 1) newString = "[" + newString.Substring(2);
         newString += "]";
-        var fileName = Constants.DOWNLOADS_FILENAME.Replace(".js", "-" + username + ".js");
-        SaveText(fileName, newString);
-    }
-
-    public void deleteDownload(string username, string downloadId)
-    {
-        var downloadsString = getDownloads(username);
-        var downloads = Newtonsoft.Json.Linq.JArray.Parse(downloadsString);
-        var newString = "[";
-        for (int i = 0; i < downloads.Count; i++)
-        {
-            var item = downloads[i];
-            if ((string)item["id"] == downloadId)
-            {
-                deleteLessonFiles(item);
-                continue;
-            }
-            newString += item + (i == downloads.Count - 1 ? "" : ",");
-        }
-        newString = newString.TrimEnd(',') + "]";
         var fileName = Constants.DOWNLOADS_FILENAME.Replace(".js", "-" + username + ".js");
         SaveText(fileName, newString);
     }

@@ -70,7 +70,7 @@ public partial class MainPage : ContentPage
             await Task.Run(() =>
             {
                 {
-                    var profilesPage = new ProfilesPage();
+                    var profilesPage = new LoginPage();
                     Microsoft.Maui.Controls.Application.Current.MainPage = new NavigationPage(profilesPage);
                 }
             });

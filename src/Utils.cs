@@ -1,4 +1,5 @@
 using ICSharpCode.SharpZipLib.Zip;
+using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
