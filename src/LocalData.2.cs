@@ -71,7 +71,7 @@ namespace EduSystemViewer
             JArray newprofiles = JArray.Parse("[]");
             foreach(JToken token in profiles)
             {
-                if (((string)token["Username"]) == username)
+                if (((string)token["username"]) == username)
                 {
                     continue;
                 }

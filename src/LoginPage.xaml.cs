@@ -63,6 +63,7 @@ public partial class LoginPage : ContentPage
 
     private async void WebView_HandlerChanged(object sender, EventArgs e)
     {
+        WebViewHelper.loadAssetUrl(webView, "html/login.html", BaseUrl.GetEmbededUrl());
     }
 
 
@@ -84,10 +85,16 @@ public partial class LoginPage : ContentPage
         else if (e.Url.Contains("load-main"))
         {
             _mainUrl = e.Url;
-            if(DeviceInfo.Platform == DevicePlatform.Android)  //para winui se usa el timer en OnAppearing, cuando el webview ya deberia haber navegado y cargado
+            if(DeviceInfo.Platform != DevicePlatform.WinUI)  //para winui se usa el timer en OnAppearing, cuando el webview ya deberia haber navegado y cargado
             {
                 showMain();
             }
+            e.Cancel = true;
+        }
+        else if (e.Url.Contains("delete-profile"))
+        {
+            new LocalData().deleteProfile(e.Url.Split('=')[1], true);
+            loadProfiles();
             e.Cancel = true;
         }
     }
@@ -141,6 +148,11 @@ public partial class LoginPage : ContentPage
             language = u["language"].ToString(),
         };
 
+        if (mainPage == "downloads")
+        {
+            await Navigation.PushModalAsync(new DownloadsPage(EduSystemUser.currentUser));
+            return;
+        }
 
         if (!(_page is MainPage))
         {

@@ -18,6 +18,8 @@ namespace EduSystemViewer
                     fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
                 });
 
+            DependencyService.Register<LocalData>();
+
     #if DEBUG
             builder.Logging.AddDebug();
     #endif
