@@ -13,7 +13,7 @@ internal class BaseUrl
     public static string GetLocalUrl()
     {
         string url = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        url = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        url = Path.Combine(LocalData.getLocalPath(), Constants.APP_FOLDER) + "/";
         return url;
     }
 }

@@ -90,9 +90,7 @@ public class Downloader
                 isPdfExtension = true;
                 break;
         }
-        Environment.SpecialFolder _folderType = (DeviceInfo.Current.Platform == DevicePlatform.MacCatalyst) ? Environment.SpecialFolder.UserProfile : Environment.SpecialFolder.MyDocuments;
-
-        fullPath = Path.Combine(Environment.GetFolderPath(_folderType), user.userFolder, typeFolder);
+        fullPath = Path.Combine(LocalData.getLocalPath(), user.userFolder, typeFolder);
         var fileName = Path.GetFullPath(Path.Combine(fullPath, _currentDownloadItem.id ?? "") + (isPdfExtension ? ".pdf" : ""));
         var baseFolder = Path.GetFullPath(fullPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         if (!fileName.StartsWith(baseFolder, StringComparison.Ordinal))

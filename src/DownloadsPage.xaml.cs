@@ -13,6 +13,7 @@ public partial class DownloadsPage : ContentPage
     public DownloadsPage(EduSystemUser user)
     {
         InitializeComponent();
+        Utils.unzipTools();
         _instance = this;
         _user = user;
         downloadsWebView.Navigating += DownloadsWebView_Navigating;
@@ -94,18 +95,23 @@ public partial class DownloadsPage : ContentPage
     private async void openCourseOverview(string overviewId)
     {
         var docPath = BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/overviews/" + overviewId;
+        await WebViewHelper.loadFileFromDiskUrl(downloadsWebView, docPath);
     }
     private async void openLessonSummary(string id)
     {
         var docPath = BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/summaries/" + id;
+        await WebViewHelper.loadFileFromDiskUrl(downloadsWebView, docPath);
     }
     private async void openLessonKey(string id)
     {
         var docPath = BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/keys/" + id;
+        await WebViewHelper.loadFileFromDiskUrl(downloadsWebView, docPath);
     }
 
     private async void openLesson(string id)
     {
+        var lessonPath = Utils.unzipLesson(BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/downloads/" + id);
+        await WebViewHelper.loadFileFromDiskUrl(downloadsWebView, Path.Combine(lessonPath, "index.html"));
     }
 
     private async void loadDownloads()

@@ -47,6 +47,7 @@ public abstract class MauiUIApplicationDelegate : IMauiContext, IKeyedServicePro
         {
             Window => new StandInWindowHandler(),
             WebView => new StandInWebViewHandler(),
+            NavigationPage => new StandInNavigationHandler(),
             ContentPage => new StandInPageHandler(),
             _ => null
         };
@@ -116,6 +117,19 @@ class StandInWindowHandler : WindowHandler
 
 class StandInPageHandler : PageHandler
 {
+    protected override object CreatePlatformView() => new UIViewController();
+}
+
+// Shows each navigation at once.
+class StandInNavigationHandler : NavigationViewHandler
+{
+    static readonly CommandMapper<IStackNavigationView, StandInNavigationHandler> commands = new(NavigationViewHandler.CommandMapper)
+    {
+        [nameof(IStackNavigation.RequestNavigation)] = (handler, view, args) => view.NavigationFinished(((NavigationRequest)args).NavigationStack)
+    };
+
+    public StandInNavigationHandler() : base(NavigationViewHandler.Mapper, commands) { }
+
     protected override object CreatePlatformView() => new UIViewController();
 }
 
