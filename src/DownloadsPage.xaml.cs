@@ -5,6 +5,7 @@ public partial class DownloadsPage : ContentPage
     public EduSystemUser _user;
     public static DownloadsPage _instance;
     private bool _webViewNavComplete = false;
+    private Downloader _downloader = new Downloader();
 
     public DownloadsPage()
     {
@@ -18,6 +19,9 @@ public partial class DownloadsPage : ContentPage
         _user = user;
         downloadsWebView.Navigating += DownloadsWebView_Navigating;
         downloadsWebView.Navigated += DownloadsWebView_Navigated;
+        _downloader.onDownloadProgress += Downloader_onDownloadProgress;
+        _downloader.onDownloadError += Downloader_onDownloadError;
+        _downloader.onFileDownloaded += (sender, e) => Dispatcher.Dispatch(loadDownloads);
 
         var url = "html/Downloads.html";
         downloadsWebView.Source = url;
@@ -30,8 +34,8 @@ public partial class DownloadsPage : ContentPage
     }
     void DownloadsWebView_Navigating(object sender, WebNavigatingEventArgs e)
     {
-        _webViewNavComplete = false;
         e.Cancel = handleNavigation(e.Url);
+        if (!e.Cancel) _webViewNavComplete = false;
     }
 
     void DownloadsWebView_Navigated(object sender, WebNavigatedEventArgs e)
@@ -59,7 +63,15 @@ public partial class DownloadsPage : ContentPage
         if (url.Contains("js-call"))
         {
             url = url.Replace("http://js-call/", "");
-            if (url.Contains("loadDownloads"))
+            if (url.Contains("downloadLesson"))
+            {
+                _downloader.downloadFile(url.Substring(url.IndexOf('=') + 1), DownloadTypes.Types.Json);
+            }
+            else if (url.Contains("cancelDownload"))
+            {
+                _downloader.cancelDownload();
+            }
+            else if (url.Contains("loadDownloads"))
             {
                 loadDownloads();
             }
@@ -112,6 +124,18 @@ public partial class DownloadsPage : ContentPage
     {
         var lessonPath = Utils.unzipLesson(BaseUrl.GetLocalUrl() + EduSystemUser.currentUser.username + "/downloads/" + id);
         await WebViewHelper.loadFileFromDiskUrl(downloadsWebView, Path.Combine(lessonPath, "index.html"));
+    }
+
+    void Downloader_onDownloadProgress(object sender, downloadProgressEventArgs e)
+    {
+        if (!_webViewNavComplete) return;
+        var script = "window.Downloads.downloadProgress(" + Newtonsoft.Json.JsonConvert.SerializeObject(e.title) + ", " + e.percent + ")";
+        Dispatcher.Dispatch(() => downloadsWebView.EvaluateJavaScriptAsync(script));
+    }
+
+    void Downloader_onDownloadError(object sender, downloadErrorEventArgs e)
+    {
+        Dispatcher.Dispatch(() => DisplayAlert("Error", e.error, Lang.p("close")));
     }
 
     private async void loadDownloads()
