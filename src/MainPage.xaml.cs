@@ -37,7 +37,8 @@ public partial class MainPage : ContentPage
 
     private async void Navigator_Navigating(object sender, WebNavigatingEventArgs e)
     {
-        e.Cancel = await handleUrl(e.Url);
+        e.Cancel = e.Url.Contains("js-call") || e.Url == "app://start";
+        await handleUrl(e.Url);
     }
 
     public async Task<bool> handleUrl(string url)
@@ -55,7 +56,7 @@ public partial class MainPage : ContentPage
             else if (url.Contains("saveProfiles"))
             {
                 var localData = DependencyService.Get<LocalData>();
-                localData.SaveText(Constants.PROFILES_FILENAME, url.Split('=', StringSplitOptions.None)[1]);
+                localData.SaveText(Constants.PROFILES_FILENAME, Uri.UnescapeDataString(url.Substring(url.IndexOf('=') + 1)));
 
             }
             else if (url.Contains("getSavedProfiles"))
@@ -67,7 +68,7 @@ public partial class MainPage : ContentPage
         }
         else if (url == "app://start")
         {
-            await Task.Run(() =>
+            await Dispatcher.DispatchAsync(() =>
             {
                 {
                     var profilesPage = new LoginPage();
