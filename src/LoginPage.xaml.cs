@@ -63,7 +63,7 @@ public partial class LoginPage : ContentPage
 
     private async void WebView_HandlerChanged(object sender, EventArgs e)
     {
-        WebViewHelper.loadAssetUrl(webView, "html/login.html", BaseUrl.GetEmbededUrl());
+        if (webView.Handler != null) WebViewHelper.loadAssetUrl(webView, "html/login.html", BaseUrl.GetEmbededUrl());
     }
 
 
@@ -105,7 +105,7 @@ public partial class LoginPage : ContentPage
     private void loadProfiles()
     {
         string profilesJson = new LocalData().getProfilesJson();
-        webView.EvaluateJavaScriptAsync($"EFV_Login.loadProfiles('{profilesJson}')");
+        webView.EvaluateJavaScriptAsync($"EFV_Login.loadProfiles('{profilesJson.Replace("'", "\\'")}')");
     }
 
     private async void saveProfiles(bool noUpdateJson = false)

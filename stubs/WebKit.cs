@@ -68,7 +68,9 @@ public class WKWebView : NSObject, IWebViewDelegate
     {
         if (script.StartsWith(wrapStart) && script.EndsWith(wrapEnd))
         {
-            script = script.Substring(wrapStart.Length, script.Length - wrapStart.Length - wrapEnd.Length).Replace("\\'", "'");
+            script = script.Substring(wrapStart.Length, script.Length - wrapStart.Length - wrapEnd.Length);
+            // What eval() gets: the text of the JavaScript string literal.
+            script = System.Text.RegularExpressions.Regex.Replace(script, @"\\(.)", "$1");
         }
         UIKit.UIApplication.log("script " + script);
         return scripts.TryGetValue(script, out var value) ? value : null;

@@ -3,7 +3,7 @@ namespace EduSystemViewer.Tests;
 public class ProfilesTests : AppHost
 {
     const string ana = "{\"username\":\"ana\",\"name\":\"Ana\",\"password\":\"1\",\"domain\":\"d\",\"role\":\"teacher\",\"language\":\"English\"}";
-    const string ben = "{\"username\":\"ben\",\"name\":\"Ben\",\"password\":\"2\",\"domain\":\"d\",\"role\":\"student\",\"language\":\"Spanish\"}";
+    const string ben = "{\"username\":\"ben\",\"name\":\"Ben O'Neil\",\"password\":\"2\",\"domain\":\"d\",\"role\":\"student\",\"language\":\"Spanish\"}";
 
     string profilesFile => Path.Combine(home, "EduSystemX", "profiles.js");
 
@@ -17,7 +17,7 @@ public class ProfilesTests : AppHost
 
         Assert.Contains("script EFV_Login.loadProfiles('[]')", output);
         Assert.Equal("[" + ana + "," + ben + "]", File.ReadAllText(profilesFile));
-        Assert.Contains("script EFV_Login.loadProfiles('[" + ana + "," + ben + "]')", output);
+        Assert.Contains("script EFV_Login.loadProfiles('[" + ana + "," + ben.Replace("'", "\\'") + "]')", output);
         Assert.Contains("script EFV_Profile.hideDialog()", output);
     }
 
@@ -31,6 +31,17 @@ public class ProfilesTests : AppHost
         Assert.EndsWith("screen: DownloadsPage\nend of input\n", output);
         Assert.Equal("ana", EduSystemUser.currentUser.username);
         Assert.False(EduSystemUser.currentUser.isStudent);
+    }
+
+    [Fact]
+    public void startAfterEnteringMainShowsTheProfilesPageAgain()
+    {
+        var output = run("app://start",
+            "EFV_Login.getCurrentUser() => " + ana,
+            "http://js-call/load-main=main",
+            "app://start");
+
+        Assert.EndsWith("screen: LoginPage\nend of input\n", output);
     }
 
     [Fact]
