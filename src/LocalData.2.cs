@@ -24,7 +24,7 @@ namespace EduSystemViewer
             string old_macos_data_path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "EduSystemX");
             string data_path = Path.Combine(getLocalPath(), "EduSystemX");
 
-            if (Directory.Exists(old_macos_data_path))
+            if (Directory.Exists(old_macos_data_path) && Path.GetFullPath(old_macos_data_path) != Path.GetFullPath(data_path))
             {
                 try
                 {

@@ -14,6 +14,8 @@ public abstract class AppHost
     {
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+        // Started from the home folder: with no ~/Documents, the old documents path is the data folder.
+        Directory.SetCurrentDirectory(home);
     }
 
     // Starts the app through its AppDelegate, types the lines and returns what the host printed.
