@@ -26,7 +26,7 @@ namespace EduSystemViewer
            
 
             var assembly = typeof(Utils).GetTypeInfo().Assembly;
-            Stream stream = assembly.GetManifestResourceStream(resourcePrefix +  "pdfjs_3.3.122_legacy_dist.zip");
+            using Stream stream = assembly.GetManifestResourceStream(resourcePrefix +  "pdfjs_3.3.122_legacy_dist.zip");
 
             String zipFilePath = saveStreamAsFile(unzipFolderPath, stream, "pdfjs_3.3.122_legacy_dist.zip");
             try
@@ -39,6 +39,7 @@ namespace EduSystemViewer
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                Directory.Delete(pdfJsPath, true);
             }
         }
 
@@ -65,7 +66,15 @@ namespace EduSystemViewer
 
             FastZip fastZip = new FastZip();
             fastZip.Password = password;
-            fastZip.ExtractZip(lessonPath, unzipFolderPath, null);
+            try
+            {
+                fastZip.ExtractZip(lessonPath, unzipFolderPath, null);
+            }
+            catch
+            {
+                Directory.Delete(unzipFolderPath, true);
+                throw;
+            }
 
             newLessonPath = unzipFolderPath;
 
@@ -91,7 +100,7 @@ namespace EduSystemViewer
         public static void UnZipFiles(string zipPathAndFile, string outputFolder, string password, bool deleteZipFile = false)
         {
 
-            ZipInputStream? s = new ZipInputStream(File.OpenRead(zipPathAndFile));
+            using ZipInputStream? s = new ZipInputStream(File.OpenRead(zipPathAndFile));
             if (password != null && password != String.Empty) s.Password = password;
             ZipEntry? entry;
             String sDirectory = String.Empty;
@@ -110,12 +119,13 @@ namespace EduSystemViewer
                 {
                     if (entry.Name.IndexOf(".ini") < 0)
                     {
-                        string fullPath = Path.Combine(directoryName, entry.Name);
+                        string fullPath = Path.GetFullPath(Path.Combine(directoryName, entry.Name));
+                        if (!fullPath.StartsWith(Path.GetFullPath(directoryName).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal)) continue;
 
                         string fullDirPath = Path.GetDirectoryName(fullPath);
                         if (!Directory.Exists(fullDirPath)) Directory.CreateDirectory(fullDirPath);
 
-                        FileStream streamWriter = System.IO.File.Create(fullPath);
+                        using FileStream streamWriter = System.IO.File.Create(fullPath);
 
                         int size;
                         byte[] data = new byte[2048];

@@ -87,4 +87,15 @@ public class DownloadsTests : AppHost
         Assert.Equal("<h1>Lesson 1</h1>", File.ReadAllText(index));
         Assert.Contains("load file://" + index + "\n", output);
     }
+
+    [Fact]
+    public void packageThatFailsToUnpackIsNotTakenAsUnpacked()
+    {
+        record("l1");
+        var package = Path.Combine(user, "downloads", "l1");
+
+        Assert.ThrowsAny<Exception>(() => Utils.unzipLesson(package));
+        Assert.ThrowsAny<Exception>(() => Utils.unzipLesson(package));
+        Assert.False(Directory.Exists(Path.Combine(user, "downloads", "_l1")));
+    }
 }
