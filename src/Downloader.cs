@@ -34,10 +34,10 @@ public class Downloader
         cookies = NSHttpCookieStorage.SharedStorage.Cookies;
         try
         {
-            var url = $"https://api-support.{obnetecDomain}/security/login?User={EduSystemUser.currentUser.username}&Pin={EduSystemUser.currentUser.password}&Domain={EduSystemUser.currentUser.domain}";
+            var url = $"https://api-support.{obnetecDomain}/security/login?User={Uri.EscapeDataString(EduSystemUser.currentUser.username)}&Pin={Uri.EscapeDataString(EduSystemUser.currentUser.password)}&Domain={Uri.EscapeDataString(EduSystemUser.currentUser.domain)}";
             var cookieContainer = new CookieContainer();
-            var httpClientHandler = new HttpClientHandler() { CookieContainer = cookieContainer };
-            var httpClient = new HttpClient(httpClientHandler);
+            using var httpClientHandler = new HttpClientHandler() { CookieContainer = cookieContainer };
+            using var httpClient = new HttpClient(httpClientHandler);
             httpClient.DefaultRequestHeaders.Add("User-Agent", "edusystem-viewer");
             var response = httpClient.GetAsync(url).Result;
             var uri = new Uri("https://" + obnetecDomain);
@@ -50,7 +50,7 @@ public class Downloader
                     break;
                 }
             }
-            return _cookie;
+            if (_cookie != null) return _cookie;
         }
         catch (Exception err)
         {
@@ -234,6 +234,8 @@ public class Downloader
         {
             if (err.ToString().ToLower().Contains("full")) {
                 _error = Lang.p("memory_is_full");
+            } else {
+                _error = err.Message;
             }
             Debug.WriteLine(err.ToString());
             onDownloadError(this, new downloadErrorEventArgs(_error, _currentDownloadItem.id));

@@ -12,7 +12,7 @@ namespace EduSystemViewer
         private readonly string _downloadUrl;
         public byte[] _data;
         private string _cookie;
-        private static HttpClient _httpClient;
+        private HttpClient _httpClient;
         public event ProgressChangedHandler ProgressChanged;
         public event ClientErrorHandler ClientError;
         private bool _cancel = false;

@@ -40,7 +40,7 @@ namespace EduSystemViewer
                 if (!File.Exists(url)) url = url + ".pdf";
                 resultUrl = url;
 
-                url = "file://" + Path.Combine(LocalData.getLocalPath(), "EduSystemX", "pdfjs/web/viewer.html?file=" + url);
+                url = "file://" + Path.Combine(LocalData.getLocalPath(), "EduSystemX", "pdfjs/web/viewer.html?file=" + Uri.EscapeDataString(url));
             }
             else if (url.Contains("downloads/") && url.ToLower().EndsWith(".pdf"))
             {

@@ -67,7 +67,7 @@ public class DownloadsTests : AppHost
 
         var viewer = Path.Combine(home, "EduSystemX", "pdfjs", "web", "viewer.html");
         Assert.True(File.Exists(viewer));
-        Assert.Contains("load file://" + viewer + "?file=" + Path.Combine(user, "overviews", "doc1.pdf") + "\n", output);
+        Assert.Contains("load file://" + viewer + "?file=" + Uri.EscapeDataString(Path.Combine(user, "overviews", "doc1.pdf")) + "\n", output);
     }
 
     [Fact]
