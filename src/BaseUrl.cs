@@ -6,14 +6,10 @@ internal class BaseUrl
 {
     public static string GetEmbededUrl()
     {
-        string url = "ms-appx-web:///assets/";
-        url = NSBundle.MainBundle.BundlePath;
-        return url;
+        return NSBundle.MainBundle.BundlePath;
     }
     public static string GetLocalUrl()
     {
-        string url = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        url = Path.Combine(LocalData.getLocalPath(), Constants.APP_FOLDER) + "/";
-        return url;
+        return Path.Combine(LocalData.getLocalPath(), Constants.APP_FOLDER) + "/";
     }
 }

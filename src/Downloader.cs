@@ -25,11 +25,9 @@ public class Downloader
 
     public static string getCookie()
     {
-        var result = "";
         var obnetecDomain = Utils.getEdufileDomain();
         NSHttpCookie[] cookies;
         if (_cookie != null) return _cookie;
-        if (!string.IsNullOrEmpty(_cookie)) return _cookie;
         
         cookies = NSHttpCookieStorage.SharedStorage.Cookies;
         try

@@ -12,11 +12,7 @@ namespace EduSystemViewer
      
         public static string getLocalPath()
         {
-            string os = "";
-            
-            os = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
-
-            return os;
+            return System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
         }
 
         public void fixOldMacOSDataPath()
