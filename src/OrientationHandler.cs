@@ -19,7 +19,7 @@ namespace EduSystemViewer
 
         public void SetAny()
         {
-            NSNumber value = new NSNumber(0);
+            NSNumber value = new NSNumber((int)UIInterfaceOrientation.Unknown);
             UIDevice.CurrentDevice.SetValueForKey(value, new NSString("orientation"));
         }
     }

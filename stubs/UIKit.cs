@@ -54,6 +54,7 @@ public class UIViewController : NSObject
 
 public enum UIInterfaceOrientation
 {
+    Unknown = 0,
     Portrait = 1,
     LandscapeRight = 3
 }
